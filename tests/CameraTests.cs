@@ -1,0 +1,168 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using ASCOM.Interface;
+using ASCOM.QHY8L;
+using Xunit;
+
+public class CameraTests
+{
+    /// <summary>The stand-in camera's pixel at a column and a sensor row, with the stored gain 20 and offset 120.</summary>
+    static int Pixel(int exptime, int column, int row)
+    {
+        return (120 * 16 + 20 * 8 + exptime + 3 * column + 5 * row) & 0xFFFF;
+    }
+
+    [Fact]
+    public void Connected_reads_the_stored_settings_and_fails_without_a_camera()
+    {
+        ICamera cam = Driver.Connect("Gain", "33", "EffectiveAreaOnly", "true", "LimitBIN", "true");
+        Assert.True(cam.Connected);
+        Assert.Equal(33, Common.C_Gain);
+        Assert.Equal(3040, cam.CameraXSize);
+        Assert.Equal(2016, cam.CameraYSize);
+        Assert.Equal(2, cam.MaxBinX);
+
+        Environment.SetEnvironmentVariable("QHYCAM_NO_CAMERA", "1");
+        try
+        {
+            ICamera none = new Camera();
+            Assert.Throws<Exception>(() => none.Connected = true);
+            Assert.False(none.Connected);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("QHYCAM_NO_CAMERA", null);
+        }
+    }
+
+    [Theory]
+    [InlineData(1, "false", 0, 0, 3328, 2030)]
+    [InlineData(2, "true", 100, 50, 200, 100)]
+    [InlineData(4, "false", 0, 0, 832, 507)]
+    public void An_exposure_gives_the_frame_of_its_binning_and_subframe(short bin, string effectiveAreaOnly, int startX, int startY, int numX, int numY)
+    {
+        ICamera cam = Driver.Connect("EffectiveAreaOnly", effectiveAreaOnly);
+        cam.BinX = cam.BinY = bin;
+        cam.StartX = startX;
+        cam.StartY = startY;
+        cam.NumX = numX;
+        cam.NumY = numY;
+        cam.StartExposure(0.05, true);
+        Driver.WaitIdle(cam);
+        Assert.True(cam.ImageReady);
+        Assert.Equal(0.05, cam.LastExposureDuration);
+
+        int[,] image = (int[,])cam.ImageArray;
+        Assert.Equal(numX, image.GetLength(0));
+        Assert.Equal(numY, image.GetLength(1));
+        // With EffectiveAreaOnly the masked border is skipped: 60 x 12 at bin 1, 36 x 6 at bin 2, 17 x 2 at bin 4.
+        bool border = effectiveAreaOnly == "true";
+        int x0 = startX + (border ? (bin == 1 ? 60 : bin == 2 ? 36 : 17) : 0);
+        int y0 = startY + (border ? (bin == 1 ? 12 : bin == 2 ? 6 : 2) : 0);
+        bool sub = startX != 0 || startY != 0;
+        for (int j = 0; j < numY; j++)
+        {
+            for (int i = 0; i < numX; i++)
+            {
+                int expected = bin == 4 ? (Pixel(50, 2 * (x0 + i), y0 + j) + Pixel(50, 2 * (x0 + i) + 1, y0 + j)) / 2 : Pixel(50, x0 + i, y0 + j);
+                if (sub && (j < 2 || j >= numY - 2 || i == 0 || i == numX - 1))
+                {
+                    expected = 0;
+                }
+                if (image[i, j] != expected)
+                {
+                    Assert.Fail("pixel " + i + "," + j + " is " + image[i, j] + ", not " + expected);
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void The_cooler_moves_the_temperature_to_the_target_and_it_drifts_back_when_off()
+    {
+        ICamera cam = Driver.Connect();
+        cam.SetCCDTemperature = -10;
+        cam.CoolerOn = true;
+        double first = cam.CCDTemperature;
+        double last = first;
+        for (int i = 0; i < 200; i++)
+        {
+            last = cam.CCDTemperature;
+        }
+        Assert.True(first > -9, "started at " + first);
+        Assert.InRange(last, -10.5, -9.5);
+        Assert.True(cam.CoolerPower > 0);
+
+        cam.CoolerOn = false;
+        for (int i = 0; i < 20; i++)
+        {
+            first = last;
+            last = cam.CCDTemperature;
+            Assert.True(last >= first, "fell from " + first + " to " + last);
+        }
+        Assert.InRange(last, -5, 20);
+        Assert.Equal(0, cam.CoolerPower);
+    }
+
+    [Fact]
+    public void StopExposure_reads_the_frame_early_and_AbortExposure_gives_none()
+    {
+        ICamera cam = Driver.Connect();
+        Stopwatch watch = Stopwatch.StartNew();
+        cam.StartExposure(5, true);
+        Thread.Sleep(300);
+        cam.StopExposure();
+        Driver.WaitIdle(cam);
+        Assert.True(watch.ElapsedMilliseconds < 2500, "took " + watch.ElapsedMilliseconds + " ms");
+        Assert.True(cam.ImageReady);
+        Assert.Equal(Pixel(5000, 10, 20), ((int[,])cam.ImageArray)[10, 20]);
+
+        cam.StartExposure(5, true);
+        Thread.Sleep(300);
+        cam.AbortExposure();
+        Assert.Equal(CameraStates.cameraIdle, cam.CameraState);
+        Thread.Sleep(200);
+        Assert.False(cam.ImageReady);
+    }
+
+    [Fact]
+    public void PulseGuide_lasts_the_pulse_and_IsPulseGuiding_is_true_only_during_it()
+    {
+        ICamera cam = Driver.Connect();
+        Stopwatch watch = Stopwatch.StartNew();
+        Thread guide = new Thread(() => cam.PulseGuide(GuideDirections.guideNorth, 400));
+        guide.Start();
+        Thread.Sleep(150);
+        Assert.True(cam.IsPulseGuiding);
+        guide.Join();
+        Assert.True(watch.ElapsedMilliseconds >= 400);
+        Assert.False(cam.IsPulseGuiding);
+    }
+
+    [Fact]
+    public void The_fast_setting_buttons_change_the_readout_speed_and_the_bin1_mode()
+    {
+        ICamera cam = Driver.Connect();
+        // The window that the driver shows beside the client.
+        FastSetting FS = (FastSetting)typeof(Camera).GetField("FS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cam);
+        FS.button1.PerformClick();
+        Assert.Equal("High Speed", FS.button1.Text);
+        double temperature = cam.CCDTemperature;
+        Assert.Equal("1", Driver.Profile().GetValue(Driver.ID, "ReadoutSpeed", ""));
+
+        FS.button2.PerformClick();
+        Assert.Equal("False BIN11 Mode", FS.button2.Text);
+        cam.NumX = 3328;
+        cam.NumY = 2030;
+        cam.StartExposure(0.05, true);
+        Driver.WaitIdle(cam);
+        int[,] image = (int[,])cam.ImageArray;
+        Assert.Equal(3328, image.GetLength(0));
+        Assert.Equal(2030, image.GetLength(1));
+        // The camera sends a 2 x 2 binned frame that ImageArray enlarges: each pixel stands twice in both directions.
+        Assert.Equal(Pixel(50, 500, 300), image[1001, 600]);
+        Assert.Equal(Pixel(50, 1663, 1014), image[3327, 2029]);
+    }
+}
