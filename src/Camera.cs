@@ -662,10 +662,9 @@ namespace ASCOM.QHY8L
                 }
                 else
                 {
-                    // Disconnecting does not clear C_Connected, so Connected still reads true
-                    // afterwards.
                     Dll.closeCamera("");
                     FS.Visible = false;
+                    C_Connected = false;
                 }
             }
         }
@@ -1172,23 +1171,22 @@ namespace ASCOM.QHY8L
             // Thread.Sleep below still waits the full Duration.
             guidetime = (ushort)Duration;
             C_isPulseGuiding = true;
-            // Each direction is sent as one of the codes 1, 2, 4 or 8; reg.devname is only set by
-            // the first exposure, so pulses sent before any exposure carry no device name.
+            // Each direction is sent as one of the codes 1, 2, 4 or 8.
             if (Direction == ASCOM.Interface.GuideDirections.guideNorth)
             {
-                Dll.setBioCCDGuider_INT(reg.devname, 2, guidetime);
+                Dll.setBioCCDGuider_INT(DevName, 2, guidetime);
             }
             if (Direction == ASCOM.Interface.GuideDirections.guideSouth)
             {
-                Dll.setBioCCDGuider_INT(reg.devname, 4, guidetime);
+                Dll.setBioCCDGuider_INT(DevName, 4, guidetime);
             }
             if (Direction == ASCOM.Interface.GuideDirections.guideEast)
             {
-                Dll.setBioCCDGuider_INT(reg.devname, 1, guidetime);
+                Dll.setBioCCDGuider_INT(DevName, 1, guidetime);
             }
             if (Direction == ASCOM.Interface.GuideDirections.guideWest)
             {
-                Dll.setBioCCDGuider_INT(reg.devname, 8, guidetime);
+                Dll.setBioCCDGuider_INT(DevName, 8, guidetime);
             }
             // Blocks the caller for the whole pulse; IsPulseGuiding is only true during this call.
             Thread.Sleep(Duration);
@@ -1203,9 +1201,7 @@ namespace ASCOM.QHY8L
             }
             set
             {
-                // The check is made on the target held before the new value is stored, so the
-                // value being set is not checked here.
-                if (C_TargetTemp >= 50 || C_TargetTemp <= -200)
+                if (value >= 50 || value <= -200)
                 {
                     throw new System.Exception("The method or operation is not implemented.");
                 }
@@ -1318,6 +1314,15 @@ namespace ASCOM.QHY8L
             else
             {
                 F.checkBoxOnly.Checked = true;
+            }
+
+            if (P.GetValue(s_csDriverID, "ShowProgressBar", "") == "false")
+            {
+                F.checkShowBar.Checked = false;
+            }
+            else
+            {
+                F.checkShowBar.Checked = true;
             }
 
             if (P.GetValue(s_csDriverID, "LimitBIN", "") == "false")
@@ -1667,8 +1672,8 @@ namespace ASCOM.QHY8L
                 Thread.Sleep(100);
                 C_CameraState = ASCOM.Interface.CameraStates.cameraDownload;
                 Thread.Sleep(100);
-                C_CameraState = ASCOM.Interface.CameraStates.cameraIdle;
                 C_ImageReady = true;
+                C_CameraState = ASCOM.Interface.CameraStates.cameraIdle;
                 return;
             }
             else if (C_BinX == 4)
@@ -1868,10 +1873,10 @@ namespace ASCOM.QHY8L
 
                 FS.progressBarDownload.Value = FS.progressBarDownload.Maximum;
             }
-            // Idle is set before ImageReady, so a waiting StartExposure may start the next
-            // exposure before ImageReady turns true.
-            C_CameraState = ASCOM.Interface.CameraStates.cameraIdle;
+            // ImageReady is set before idle, so a waiting StartExposure that clears it for the
+            // next exposure comes after it.
             C_ImageReady = true;
+            C_CameraState = ASCOM.Interface.CameraStates.cameraIdle;
         }
 
         public int StartX

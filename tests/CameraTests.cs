@@ -23,6 +23,9 @@ public class CameraTests
         Assert.Equal(3040, cam.CameraXSize);
         Assert.Equal(2016, cam.CameraYSize);
         Assert.Equal(2, cam.MaxBinX);
+        cam.Connected = false;
+        Assert.False(cam.Connected);
+        Assert.Throws<Exception>(() => cam.NumX);
 
         Environment.SetEnvironmentVariable("QHYCAM_NO_CAMERA", "1");
         try
@@ -84,6 +87,9 @@ public class CameraTests
     {
         ICamera cam = Driver.Connect();
         cam.SetCCDTemperature = -10;
+        Assert.Throws<Exception>(() => cam.SetCCDTemperature = 60);
+        Assert.Throws<Exception>(() => cam.SetCCDTemperature = -250);
+        Assert.Equal(-10, cam.SetCCDTemperature);
         cam.CoolerOn = true;
         double first = cam.CCDTemperature;
         double last = first;
