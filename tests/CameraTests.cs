@@ -148,9 +148,9 @@ public class CameraTests
     }
 
     [Fact]
-    public void The_fast_setting_buttons_change_the_readout_speed_and_the_bin1_mode()
+    public void The_fast_setting_window_changes_the_readout_speed_and_the_bin1_mode_and_shows_progress()
     {
-        ICamera cam = Driver.Connect();
+        ICamera cam = Driver.Connect("ShowProgressBar", "true");
         // The window that the driver shows beside the client.
         FastSetting FS = (FastSetting)typeof(Camera).GetField("FS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cam);
         FS.button1.PerformClick();
@@ -170,5 +170,9 @@ public class CameraTests
         // The camera sends a 2 x 2 binned frame that ImageArray enlarges: each pixel stands twice in both directions.
         Assert.Equal(Pixel(50, 500, 300), image[1001, 600]);
         Assert.Equal(Pixel(50, 1663, 1014), image[3327, 2029]);
+        // 1664 x 1015 pixels of 2 bytes come in 127 packets of 26624 bytes.
+        Assert.Equal(127, FS.progressBarDownload.Maximum);
+        Assert.Equal(127, FS.progressBarDownload.Value);
+        Assert.Equal(FS.progressBarExpTime.Maximum, FS.progressBarExpTime.Value);
     }
 }
