@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using System.Windows.Forms;
 using ASCOM.Interface;
 using ASCOM.QHY8L;
 using Xunit;
