@@ -388,9 +388,9 @@ namespace ASCOM.QHY8L
                              && C_CameraState != ASCOM.Interface.CameraStates.cameraDownload)
                         {
                             Dll.C_TempControl(DevName, C_TargetTemp, C_MaxPWM, currentTemp, currentPWM);
-                            // PWM 0 to 255 scaled to percent, with 0.5 added for rounding.
-                            // Example: PWM 200 gives 78.9.
-                            C_CoolerPower = (currentPWM[0] / 255.00) * 100 + 0.5;
+                            // PWM 0 to 255 scaled to percent and rounded to a whole percent.
+                            // Example: PWM 200 gives 78.
+                            C_CoolerPower = (int)((currentPWM[0] / 255.00) * 100 + 0.5);
                             C_CCDTEMP = currentTemp[0];
                         }
                     }
@@ -738,12 +738,19 @@ namespace ASCOM.QHY8L
                 {
                     throw new System.Exception("The method or operation is not implemented.");
                 }
-                // Blocks with no timeout until the exposure thread sets ImageReady; it never
-                // returns if no exposure was started.
-                while (!C_ImageReady)
+                // Waits while an exposure is running; with no image and no exposure running
+                // (none started, or aborted) there is nothing to wait for.
+                while (!C_ImageReady && C_CameraState != ASCOM.Interface.CameraStates.cameraIdle)
                 {
                     Thread.Sleep(20);
                 }
+                if (!C_ImageReady)
+                {
+                    throw new System.Exception("No image is ready.");
+                }
+                // Works on a copy, so the downloaded frame stays as it came and every read
+                // converts it once.
+                byte[] ImgData = (byte[])this.ImgData.Clone();
 
                 // The array is indexed [x, y], the ASCOM column-first order, sized to the
                 // requested NumX by NumY.
@@ -756,8 +763,6 @@ namespace ASCOM.QHY8L
                     case 1:
                         if (!Common.FalseBIN11)
                         {
-                            // The conversion works in place in ImgData and is run again on every
-                            // read, so reading ImageArray twice converts the same buffer twice.
                             Dll.C_ConvertQHY8LDataBIN11(ImgData, 3328, 2030, reg.TopSkipPix);
                             Row = 3328;
                         }
@@ -824,14 +829,16 @@ namespace ASCOM.QHY8L
                     {
                         // Enlarges the 2 x 2 binned data by two in place, so the rows that follow
                         // are 3328 pixels wide as at bin 1.
-                        Dll.C_ZoomOut2X(ImgData, C_NumX / 2, C_NumY / 2);
+                        Dll.C_ZoomOut2X(ImgData, 1664, C_NumY / 2);
                         Row = 3328;//将图像缩放为Binning-1
                         int x = Row;
                         int y = C_NumX;
                         int startX = StandardStartX;
                         int startY;
 
-                        if (isSubFrame)
+                        // SKIP_TOP has skipped the lines above a subframe, and the masked border,
+                        // already.
+                        if (isSubFrame || C_ShowEffArea)
                         {
                             startY = 0;
                         }
@@ -932,10 +939,15 @@ namespace ASCOM.QHY8L
                 {
                     throw new System.Exception("The method or operation is not implemented.");
                 }
-                while (!C_ImageReady)
+                while (!C_ImageReady && C_CameraState != ASCOM.Interface.CameraStates.cameraIdle)
                 {
                     Thread.Sleep(20);
                 }
+                if (!C_ImageReady)
+                {
+                    throw new System.Exception("No image is ready.");
+                }
+                byte[] ImgData = (byte[])this.ImgData.Clone();
 
                 int[,] ADataValue = new int[C_NumX, C_NumY];
                 int Row = 0;
@@ -943,9 +955,16 @@ namespace ASCOM.QHY8L
                 switch (C_BinY)
                 {
                     case 1:
-                        // Unlike ImageArray, this property always converts as true bin 1 and takes
-                        // no account of FalseBIN11.
-                        Dll.C_ConvertQHY8LDataBIN11(ImgData, 3328, 2030, reg.TopSkipPix);
+                        // As in ImageArray, false BIN11 data is 2 x 2 binned and enlarged by two.
+                        if (!Common.FalseBIN11)
+                        {
+                            Dll.C_ConvertQHY8LDataBIN11(ImgData, 3328, 2030, reg.TopSkipPix);
+                        }
+                        else
+                        {
+                            Dll.C_ConvertQHY8LDataBIN22(ImgData, 1664, reg.VerticalSize, reg.TopSkipPix);
+                            Dll.C_ZoomOut2X(ImgData, 1664, C_NumY / 2);
+                        }
                         Row = 3328;
                         break;
                     case 2:
@@ -963,7 +982,9 @@ namespace ASCOM.QHY8L
                 int y = C_NumX;
                 int startX = StandardStartX;
                 int startY;
-                if (isSubFrame)
+                // As in ImageArray: true bin 1 reads the full sensor, so its subframe starts at
+                // StandardStartY too, and false BIN11 has skipped the lines above already.
+                if (C_BinY != 1 ? isSubFrame : Common.FalseBIN11)
                 {
                     startY = 0;
                 }
@@ -1557,6 +1578,19 @@ namespace ASCOM.QHY8L
             Dll.C_readUSB2B(reg.devname, P_Size, Total_P[0], ImgData, Posi);
         }
 
+        /// <summary>
+        /// Hands a change of the fast-setting window's progress bars to the window's own thread
+        /// without waiting for it, so the exposure thread never touches the controls; once the
+        /// window is closed there is nothing to show.
+        /// </summary>
+        private void ShowProgress(MethodInvoker change)
+        {
+            if (FS.IsHandleCreated)
+            {
+                FS.BeginInvoke(change);
+            }
+        }
+
         public void Exposure(int Duration)
         {
             #region 寄存器写入区
@@ -1814,8 +1848,8 @@ namespace ASCOM.QHY8L
 
                 // Maximum 1 with value 0 keeps the bar valid for short exposures that skip the
                 // timing loop.
-                FS.progressBarExpTime.Maximum = 1;
-                FS.progressBarExpTime.Value = 0;
+                ShowProgress(() => FS.progressBarExpTime.Maximum = 1);
+                ShowProgress(() => FS.progressBarExpTime.Value = 0);
 
                 //绑定窗口的一个bar，根据时间不断进行贴图，当时间到了停止。
                 if (reg.Exptime > 3900)
@@ -1824,21 +1858,21 @@ namespace ASCOM.QHY8L
                     // time on this path.
                     if (reg.Exptime > 0)
                     {
-                        FS.progressBarExpTime.Maximum = (int)reg.Exptime;
+                        int Maximum = (int)reg.Exptime;
+                        ShowProgress(() => FS.progressBarExpTime.Maximum = Maximum);
                     }
                     while (maxTime < reg.Exptime - 3900 && !onForceStop)
                     {
                         Thread.Sleep(10);
-                        // Written from the exposure thread straight into the FastSetting form's
-                        // control.
-                        FS.progressBarExpTime.Value = maxTime;
+                        int Value = maxTime;
+                        ShowProgress(() => FS.progressBarExpTime.Value = Value);
 
                         DateTime MaxTime = System.DateTime.Now;
                         maxTime = (int)((MaxTime.Ticks - BeginTime.Ticks) / 10000);
 
                     }
                 }
-                FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum;
+                ShowProgress(() => FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum);
 
                 onForceStop = false;
 
@@ -1849,12 +1883,13 @@ namespace ASCOM.QHY8L
                 threadDownload = new Thread(() => Download());
                 threadDownload.Start();//开始下载
 
-                FS.progressBarDownload.Value = 0;
+                ShowProgress(() => FS.progressBarDownload.Value = 0);
                 // When the packet count is zero the previous Maximum stays in place, so the bar
                 // never gets a zero range.
                 if (Total_P[0] > 0)
                 {
-                    FS.progressBarDownload.Maximum = (int)Total_P[0];
+                    int Maximum = (int)Total_P[0];
+                    ShowProgress(() => FS.progressBarDownload.Maximum = Maximum);
                 }
 
 
@@ -1865,13 +1900,16 @@ namespace ASCOM.QHY8L
                     PosiNow = (int)Posi[0];
                     // Values at or above Maximum are skipped so the bar's range is never exceeded
                     // while the thread is running; it is filled afterwards.
-                    if (PosiNow > 0 && PosiNow < FS.progressBarDownload.Maximum)
-                        FS.progressBarDownload.Value = PosiNow;
+                    ShowProgress(() =>
+                    {
+                        if (PosiNow > 0 && PosiNow < FS.progressBarDownload.Maximum)
+                            FS.progressBarDownload.Value = PosiNow;
+                    });
 
                     Thread.Sleep(10);
                 }
 
-                FS.progressBarDownload.Value = FS.progressBarDownload.Maximum;
+                ShowProgress(() => FS.progressBarDownload.Value = FS.progressBarDownload.Maximum);
             }
             // ImageReady is set before idle, so a waiting StartExposure that clears it for the
             // next exposure comes after it.

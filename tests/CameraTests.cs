@@ -41,11 +41,14 @@ public class CameraTests
 
     [Theory]
     [InlineData(1, "false", 0, 0, 3328, 2030)]
+    [InlineData(1, "false", 100, 50, 200, 100)]
     [InlineData(2, "true", 100, 50, 200, 100)]
     [InlineData(4, "false", 0, 0, 832, 507)]
-    public void An_exposure_gives_the_frame_of_its_binning_and_subframe(short bin, string effectiveAreaOnly, int startX, int startY, int numX, int numY)
+    [InlineData(1, "true", 0, 0, 3040, 2016, true)]
+    public void An_exposure_gives_the_frame_of_its_binning_and_subframe(short bin, string effectiveAreaOnly, int startX, int startY, int numX, int numY, bool falseBIN11 = false)
     {
         ICamera cam = Driver.Connect("EffectiveAreaOnly", effectiveAreaOnly);
+        Common.FalseBIN11 = falseBIN11;
         cam.BinX = cam.BinY = bin;
         cam.StartX = startX;
         cam.StartY = startY;
@@ -59,6 +62,8 @@ public class CameraTests
         int[,] image = (int[,])cam.ImageArray;
         Assert.Equal(numX, image.GetLength(0));
         Assert.Equal(numY, image.GetLength(1));
+        // A second read, through ImageArrayVariant, gives the same frame.
+        int[,] variant = (int[,])cam.ImageArrayVariant;
         // With EffectiveAreaOnly the masked border is skipped: 60 x 12 at bin 1, 36 x 6 at bin 2, 17 x 2 at bin 4.
         bool border = effectiveAreaOnly == "true";
         int x0 = startX + (border ? (bin == 1 ? 60 : bin == 2 ? 36 : 17) : 0);
@@ -69,13 +74,18 @@ public class CameraTests
             for (int i = 0; i < numX; i++)
             {
                 int expected = bin == 4 ? (Pixel(50, 2 * (x0 + i), y0 + j) + Pixel(50, 2 * (x0 + i) + 1, y0 + j)) / 2 : Pixel(50, x0 + i, y0 + j);
+                if (falseBIN11)
+                {
+                    // A 2 x 2 binned frame from binned row y0 / 2 on, each pixel enlarged to two by two.
+                    expected = Pixel(50, (x0 + i) / 2, y0 / 2 + j / 2);
+                }
                 if (sub && (j < 2 || j >= numY - 2 || i == 0 || i == numX - 1))
                 {
                     expected = 0;
                 }
-                if (image[i, j] != expected)
+                if (image[i, j] != expected || variant[i, j] != expected)
                 {
-                    Assert.Fail("pixel " + i + "," + j + " is " + image[i, j] + ", not " + expected);
+                    Assert.Fail("pixel " + i + "," + j + " is " + image[i, j] + " and " + variant[i, j] + ", not " + expected);
                 }
             }
         }
@@ -150,6 +160,8 @@ public class CameraTests
     public void The_fast_setting_window_changes_the_readout_speed_and_the_bin1_mode_and_shows_progress()
     {
         ICamera cam = Driver.Connect("ShowProgressBar", "true");
+        // As under a debugger on Windows: only the window's own thread may touch its controls.
+        System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
         // The window that the driver shows beside the client.
         FastSetting FS = (FastSetting)typeof(Camera).GetField("FS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cam);
         FS.button1.PerformClick();
@@ -163,6 +175,9 @@ public class CameraTests
         cam.NumY = 2030;
         cam.StartExposure(0.05, true);
         Driver.WaitIdle(cam);
+        // The progress reaches the window through its own messages.
+        System.Windows.Forms.Application.DoEvents();
+        System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
         int[,] image = (int[,])cam.ImageArray;
         Assert.Equal(3328, image.GetLength(0));
         Assert.Equal(2030, image.GetLength(1));
