@@ -756,7 +756,6 @@ namespace ASCOM.QHY8L
                 // requested NumX by NumY.
                 int[,] ADataValue = new int[C_NumX, C_NumY];
                 int Row = 0;
-                int StandardStartX = C_StandardStartX;
 
                 switch (C_BinY)
                 {
@@ -784,12 +783,8 @@ namespace ASCOM.QHY8L
                         break;
                 }
                 int Pointer = 0;
-                int DataPointer = 0;
                 if (C_BinY != 1)
                 {
-                    int x = Row;
-                    int y = C_NumX;
-                    int startX = StandardStartX;
                     int startY;
                     if (isSubFrame)
                     {
@@ -804,23 +799,21 @@ namespace ASCOM.QHY8L
                     // SKIP_TOP lines.
                     for (int i = 0; i < startY; i++)
                     {
-                        Pointer += x * 2;
+                        Pointer += Row * 2;
                     }
                     for (int j = 0; j < C_NumY; j++)
                     {
-                        Pointer += startX * 2;
-                        for (int i = 0; i < y; i++)
+                        Pointer += C_StandardStartX * 2;
+                        for (int i = 0; i < C_NumX; i++)
                         {
                             // Pixels are 16-bit little-endian: the low byte comes first. Example:
                             // bytes 0x34 and 0x12 give 0x1234 = 4660.
                             ADataValue[i, j] = ImgData[Pointer] + ImgData[Pointer + 1] * 256;
                             Pointer += 2;
-                            DataPointer += 1;
                         }
-                        // Moves past the rest of the row after the wanted columns. Example at bin
-                        // 2: Row 1664, startX 36, NumX 1592 leaves (1664 - 36 - 1592) * 2 = 72
-                        // bytes.
-                        Pointer += (x - startX - y) * 2;
+                        // Moves past the rest of the row after the wanted columns. Example at bin 2:
+                        // Row 1664, StandardStartX 36, NumX 1592 leaves (1664 - 36 - 1592) * 2 = 72 bytes.
+                        Pointer += (Row - C_StandardStartX - C_NumX) * 2;
                     }
                 }
                 else
@@ -831,9 +824,6 @@ namespace ASCOM.QHY8L
                         // are 3328 pixels wide as at bin 1.
                         Dll.C_ZoomOut2X(ImgData, 1664, C_NumY / 2);
                         Row = 3328;//将图像缩放为Binning-1
-                        int x = Row;
-                        int y = C_NumX;
-                        int startX = StandardStartX;
                         int startY;
 
                         // SKIP_TOP has skipped the lines above a subframe, and the masked border,
@@ -849,27 +839,23 @@ namespace ASCOM.QHY8L
 
                         for (int i = 0; i < startY; i++)
                         {
-                            Pointer += x * 2;
+                            Pointer += Row * 2;
                         }
                         for (int j = 0; j < C_NumY; j++)
                         {
-                            Pointer += startX * 2;
-                            for (int i = 0; i < y; i++)
+                            Pointer += C_StandardStartX * 2;
+                            for (int i = 0; i < C_NumX; i++)
                             {
                                 ADataValue[i, j] = ImgData[Pointer] + ImgData[Pointer + 1] * 256;
                                 Pointer += 2;
-                                DataPointer += 1;
                             }
-                            Pointer += (x - startX - y) * 2;
+                            Pointer += (Row - C_StandardStartX - C_NumX) * 2;
                         }
 
                     }
                     else
                     {
                         Row = 3328;//不改动原图像大小 仍然是3328*2030BN1
-                        int x = Row;
-                        int y = C_NumX;
-                        int startX = StandardStartX;
                         int startY;
 
                         // True bin 1 always reads the full sensor, so the start line comes from
@@ -878,18 +864,17 @@ namespace ASCOM.QHY8L
 
                         for (int i = 0; i < startY; i++)
                         {
-                            Pointer += x * 2;
+                            Pointer += Row * 2;
                         }
                         for (int j = 0; j < C_NumY; j++)
                         {
-                            Pointer += startX * 2;
-                            for (int i = 0; i < y; i++)
+                            Pointer += C_StandardStartX * 2;
+                            for (int i = 0; i < C_NumX; i++)
                             {
                                 ADataValue[i, j] = ImgData[Pointer] + ImgData[Pointer + 1] * 256;
                                 Pointer += 2;
-                                DataPointer += 1;
                             }
-                            Pointer += (x - startX - y) * 2;
+                            Pointer += (Row - C_StandardStartX - C_NumX) * 2;
                         }
                     }
                 }
@@ -927,7 +912,7 @@ namespace ASCOM.QHY8L
                     }
                 }
 
-                return (object)ADataValue;
+                return ADataValue;
             }
         }
 
@@ -951,7 +936,6 @@ namespace ASCOM.QHY8L
 
                 int[,] ADataValue = new int[C_NumX, C_NumY];
                 int Row = 0;
-                int StandardStartX = C_StandardStartX;
                 switch (C_BinY)
                 {
                     case 1:
@@ -977,10 +961,6 @@ namespace ASCOM.QHY8L
                         break;
                 }
                 int Pointer = 0;
-                int DataPointer = 0;
-                int x = Row;
-                int y = C_NumX;
-                int startX = StandardStartX;
                 int startY;
                 // As in ImageArray: true bin 1 reads the full sensor, so its subframe starts at
                 // StandardStartY too, and false BIN11 has skipped the lines above already.
@@ -994,19 +974,18 @@ namespace ASCOM.QHY8L
                 }
                 for (int i = 0; i < startY; i++)
                 {
-                    Pointer += x * 2;
+                    Pointer += Row * 2;
                 }
                 for (int j = 0; j < C_NumY; j++)
                 {
-                    Pointer += startX * 2;
-                    for (int i = 0; i < y; i++)
+                    Pointer += C_StandardStartX * 2;
+                    for (int i = 0; i < C_NumX; i++)
                     {
                         ADataValue[i, j] = ImgData[Pointer] + ImgData[Pointer + 1] * 256;
                         Pointer += 2;
-                        DataPointer += 1;
 
                     }
-                    Pointer += (x - startX - y) * 2;
+                    Pointer += (Row - C_StandardStartX - C_NumX) * 2;
                 }
 
                 if (isSubFrame)
@@ -1037,7 +1016,7 @@ namespace ASCOM.QHY8L
                     }
                 }
 
-                return (object)ADataValue;
+                return ADataValue;
             }
         }
 
@@ -1803,19 +1782,18 @@ namespace ASCOM.QHY8L
 
                 //在这里完全没有线程问题，为了解决不可以同时照两张相片，所以利用当前时间跟过去时间判定是否达到曝光时间，如果达到就跳出。
                 DateTime BeginTime = System.DateTime.Now;
-                int maxTime = 0;
+                int elapsedTime = 0;
                 // Only exposures over 3000 ms are timed here; the last 3000 ms, or all of a
                 // shorter exposure, is left to the blocking read. Example: Exptime 10000 waits
                 // about 7000 ms before reading starts.
                 if (reg.Exptime > 3000)
                 {
-                    while (maxTime < reg.Exptime - 3000 && !onForceStop)
+                    while (elapsedTime < reg.Exptime - 3000 && !onForceStop)
                     {
                         Thread.Sleep(10);
-                        DateTime MaxTime = System.DateTime.Now;
                         // Ticks are 100 ns units, so dividing by 10000 gives elapsed milliseconds
                         // comparable with reg.Exptime.
-                        maxTime = (int)((MaxTime.Ticks - BeginTime.Ticks) / 10000);
+                        elapsedTime = (int)((System.DateTime.Now.Ticks - BeginTime.Ticks) / 10000);
                     }
                 }
 
@@ -1844,7 +1822,7 @@ namespace ASCOM.QHY8L
                 C_CameraState = ASCOM.Interface.CameraStates.cameraExposing;
                 //在这里完全没有线程问题，为了解决不可以同时照两张相片，所以利用当前时间跟过去时间判定是否达到曝光时间，如果达到就跳出。
                 DateTime BeginTime = System.DateTime.Now;
-                int maxTime = 0;
+                int elapsedTime = 0;
 
                 // Maximum 1 with value 0 keeps the bar valid for short exposures that skip the
                 // timing loop.
@@ -1861,14 +1839,13 @@ namespace ASCOM.QHY8L
                         int Maximum = (int)reg.Exptime;
                         ShowProgress(() => FS.progressBarExpTime.Maximum = Maximum);
                     }
-                    while (maxTime < reg.Exptime - 3900 && !onForceStop)
+                    while (elapsedTime < reg.Exptime - 3900 && !onForceStop)
                     {
                         Thread.Sleep(10);
-                        int Value = maxTime;
+                        int Value = elapsedTime;
                         ShowProgress(() => FS.progressBarExpTime.Value = Value);
 
-                        DateTime MaxTime = System.DateTime.Now;
-                        maxTime = (int)((MaxTime.Ticks - BeginTime.Ticks) / 10000);
+                        elapsedTime = (int)((System.DateTime.Now.Ticks - BeginTime.Ticks) / 10000);
 
                     }
                 }
