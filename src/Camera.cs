@@ -1,10 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using ASCOM;
 using ASCOM.Helper;
 using System.Windows.Forms;
 using System.Threading;
-using System.Diagnostics;
 using System.Drawing;
 
 namespace ASCOM.QHY8L
@@ -517,7 +515,7 @@ namespace ASCOM.QHY8L
                         Dll.C_getCameraCode(DevName, sendbuffer);
                         // Firmware is shown as high nibble - low nibble - byte 2. Example: 0x23
                         // with byte 2 = 5 gives "2-3-5".
-                        FirmwareVersion = (sendbuffer[0] >> 4).ToString() + "-" + (sendbuffer[0] & ~0xF0).ToString() + "-" + sendbuffer[2].ToString();
+                        FirmwareVersion = (sendbuffer[0] >> 4).ToString() + "-" + (sendbuffer[0] & 0x0F).ToString() + "-" + sendbuffer[2].ToString();
 
                         // Missing profile keys are filled with defaults before they are read, so
                         // Convert.ToByte below never gets an empty string here; defaults here
@@ -1334,8 +1332,8 @@ namespace ASCOM.QHY8L
                 F.checkLimitBIN.Checked = true;
             }
 
-            F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", "").ToString();
-            F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", "").ToString();
+            F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", "");
+            F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", "");
 
             // EffectiveAreaOnly, progress bar and bin limit are only applied in Connected, so they
             // are locked while a connection is open.
@@ -1374,7 +1372,7 @@ namespace ASCOM.QHY8L
 
             P.WriteValue(s_csDriverID, "Gain", F.trackBarGain.Value.ToString(), "");
             P.WriteValue(s_csDriverID, "Offset", F.trackBarOffset.Value.ToString(), "");
-            if (F.checkBoxTEC.Checked.ToString() == "False")
+            if (!F.checkBoxTEC.Checked)
             {
                 P.WriteValue(s_csDriverID, "TECProtect", "false", "");
             }
@@ -1383,7 +1381,7 @@ namespace ASCOM.QHY8L
                 P.WriteValue(s_csDriverID, "TECProtect", "true", "");
             }
 
-            if (F.checkBoxClamp.Checked.ToString() == "False")
+            if (!F.checkBoxClamp.Checked)
             {
                 P.WriteValue(s_csDriverID, "CLAMP", "false", "");
             }
@@ -1392,7 +1390,7 @@ namespace ASCOM.QHY8L
                 P.WriteValue(s_csDriverID, "CLAMP", "true", "");
             }
 
-            if (F.checkFocus.Checked.ToString() == "False")
+            if (!F.checkFocus.Checked)
             {
                 P.WriteValue(s_csDriverID, "FocusMode", "false", "");
             }
@@ -1401,7 +1399,7 @@ namespace ASCOM.QHY8L
                 P.WriteValue(s_csDriverID, "FocusMode", "true", "");
             }
 
-            if (F.checkBoxOnly.Checked.ToString() == "False")
+            if (!F.checkBoxOnly.Checked)
             {
                 P.WriteValue(s_csDriverID, "EffectiveAreaOnly", "false", "");
             }
@@ -1410,7 +1408,7 @@ namespace ASCOM.QHY8L
                 P.WriteValue(s_csDriverID, "EffectiveAreaOnly", "true", "");
             }
 
-            if (F.checkShowBar.Checked.ToString() == "False")
+            if (!F.checkShowBar.Checked)
             {
                 P.WriteValue(s_csDriverID, "ShowProgressBar", "false", "");
             }
@@ -1419,7 +1417,7 @@ namespace ASCOM.QHY8L
                 P.WriteValue(s_csDriverID, "ShowProgressBar", "true", "");
             }
 
-            if (F.checkLimitBIN.Checked.ToString() == "False")
+            if (!F.checkLimitBIN.Checked)
             {
                 P.WriteValue(s_csDriverID, "LimitBIN", "false", "");
             }
