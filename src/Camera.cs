@@ -574,23 +574,23 @@ namespace ASCOM.QHY8L
 
                         if (Common.C_ReadoutSpeed == 0)
                         {
-                            FS.button1.BackColor = Color.FromArgb(128, 255, 128);
-                            FS.button1.Text = "Normal Speed";
+                            FS.buttonReadoutSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                            FS.buttonReadoutSpeed.Text = "Normal Speed";
                         }
                         else
                         {
-                            FS.button1.BackColor = Color.FromArgb(255, 128, 128);
-                            FS.button1.Text = "High Speed";
+                            FS.buttonReadoutSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                            FS.buttonReadoutSpeed.Text = "High Speed";
                         }
                         if (Common.FalseBIN11 == false)
                         {
-                            FS.button2.BackColor = Color.FromArgb(128, 255, 128);
-                            FS.button2.Text = "Normal BIN11 Mode";
+                            FS.buttonFalseBIN11.BackColor = Color.FromArgb(128, 255, 128);
+                            FS.buttonFalseBIN11.Text = "Normal BIN11 Mode";
                         }
                         else
                         {
-                            FS.button2.BackColor = Color.FromArgb(255, 128, 128);
-                            FS.button2.Text = "False BIN11 Mode";
+                            FS.buttonFalseBIN11.BackColor = Color.FromArgb(255, 128, 128);
+                            FS.buttonFalseBIN11.Text = "False BIN11 Mode";
                         }
 
                         if (P.GetValue(s_csDriverID, "LimitBIN", "") == "false")
@@ -1364,7 +1364,7 @@ namespace ASCOM.QHY8L
                 F.checkLimitBIN.Enabled = false;
             }
 
-            F.label1.Text = ASCOMDriverVersion + " FW:" + FirmwareVersion;
+            F.labelVersion.Text = ASCOMDriverVersion + " FW:" + FirmwareVersion;
 
             // Modal; all settings are written back when the dialog closes, whichever way it was
             // closed.
@@ -1466,23 +1466,23 @@ namespace ASCOM.QHY8L
             //从Profile处读取FastSetting设定的状态
             if (Common.C_ReadoutSpeed == 0)
             {
-                FS.button1.BackColor = Color.FromArgb(128, 255, 128);
-                FS.button1.Text = "Normal Speed";
+                FS.buttonReadoutSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                FS.buttonReadoutSpeed.Text = "Normal Speed";
             }
             else
             {
-                FS.button1.BackColor = Color.FromArgb(255, 128, 128);
-                FS.button1.Text = "High Speed";
+                FS.buttonReadoutSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                FS.buttonReadoutSpeed.Text = "High Speed";
             }
             if (Common.FalseBIN11 == false)
             {
-                FS.button2.BackColor = Color.FromArgb(128, 255, 128);
-                FS.button2.Text = "Normal BIN11 Mode";
+                FS.buttonFalseBIN11.BackColor = Color.FromArgb(128, 255, 128);
+                FS.buttonFalseBIN11.Text = "Normal BIN11 Mode";
             }
             else
             {
-                FS.button2.BackColor = Color.FromArgb(255, 128, 128);
-                FS.button2.Text = "False BIN11 Mode";
+                FS.buttonFalseBIN11.BackColor = Color.FromArgb(255, 128, 128);
+                FS.buttonFalseBIN11.Text = "False BIN11 Mode";
             }
         }
 

@@ -10,8 +10,8 @@ namespace ASCOM.QHY8L
     /// </summary>
     public class FastSetting : Form
     {
-        public Button button1;
-        public Button button2;
+        public Button buttonReadoutSpeed;
+        public Button buttonFalseBIN11;
         public ProgressBar progressBarExpTime;
         public ProgressBar progressBarDownload;
 
@@ -22,33 +22,33 @@ namespace ASCOM.QHY8L
 
         private void InitializeComponent()
         {
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.buttonReadoutSpeed = new System.Windows.Forms.Button();
+            this.buttonFalseBIN11 = new System.Windows.Forms.Button();
             this.progressBarExpTime = new System.Windows.Forms.ProgressBar();
             this.progressBarDownload = new System.Windows.Forms.ProgressBar();
             this.SuspendLayout();
             // 
-            // button1
+            // buttonReadoutSpeed
             // 
-            this.button1.BackColor = System.Drawing.Color.FromArgb(128, 255, 128);
-            this.button1.Location = new System.Drawing.Point(3, 3);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(160, 30);
-            this.button1.TabIndex = 0;
-            this.button1.Text = "Normal Speed";
-            this.button1.UseVisualStyleBackColor = false;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.buttonReadoutSpeed.BackColor = System.Drawing.Color.FromArgb(128, 255, 128);
+            this.buttonReadoutSpeed.Location = new System.Drawing.Point(3, 3);
+            this.buttonReadoutSpeed.Name = "buttonReadoutSpeed";
+            this.buttonReadoutSpeed.Size = new System.Drawing.Size(160, 30);
+            this.buttonReadoutSpeed.TabIndex = 0;
+            this.buttonReadoutSpeed.Text = "Normal Speed";
+            this.buttonReadoutSpeed.UseVisualStyleBackColor = false;
+            this.buttonReadoutSpeed.Click += new System.EventHandler(this.buttonReadoutSpeed_Click);
             // 
-            // button2
+            // buttonFalseBIN11
             // 
-            this.button2.BackColor = System.Drawing.Color.FromArgb(128, 255, 128);
-            this.button2.Location = new System.Drawing.Point(3, 35);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(160, 30);
-            this.button2.TabIndex = 1;
-            this.button2.Text = "Normal BIN11 Mode";
-            this.button2.UseVisualStyleBackColor = false;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.buttonFalseBIN11.BackColor = System.Drawing.Color.FromArgb(128, 255, 128);
+            this.buttonFalseBIN11.Location = new System.Drawing.Point(3, 35);
+            this.buttonFalseBIN11.Name = "buttonFalseBIN11";
+            this.buttonFalseBIN11.Size = new System.Drawing.Size(160, 30);
+            this.buttonFalseBIN11.TabIndex = 1;
+            this.buttonFalseBIN11.Text = "Normal BIN11 Mode";
+            this.buttonFalseBIN11.UseVisualStyleBackColor = false;
+            this.buttonFalseBIN11.Click += new System.EventHandler(this.buttonFalseBIN11_Click);
             // 
             // progressBarExpTime
             // 
@@ -67,8 +67,8 @@ namespace ASCOM.QHY8L
             // FastSetting
             // 
             this.ClientSize = new System.Drawing.Size(166, 91);
-            this.Controls.Add(this.button1);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.buttonReadoutSpeed);
+            this.Controls.Add(this.buttonFalseBIN11);
             this.Controls.Add(this.progressBarExpTime);
             this.Controls.Add(this.progressBarDownload);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
@@ -80,36 +80,36 @@ namespace ASCOM.QHY8L
         }
 
         // Toggles the readout speed; the next CCDTemperature read saves it to the profile.
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonReadoutSpeed_Click(object sender, EventArgs e)
         {
             if (Common.C_ReadoutSpeed == 0)
             {
                 Common.C_ReadoutSpeed = 1;
-                button1.BackColor = Color.FromArgb(255, 128, 128);
-                button1.Text = "High Speed";
+                buttonReadoutSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                buttonReadoutSpeed.Text = "High Speed";
             }
             else
             {
                 Common.C_ReadoutSpeed = 0;
-                button1.BackColor = Color.FromArgb(128, 255, 128);
-                button1.Text = "Normal Speed";
+                buttonReadoutSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                buttonReadoutSpeed.Text = "Normal Speed";
             }
             Common.FastSettingChanged = true;
         }
 
         // Toggles the false BIN11 mode that Exposure and ImageArray read.
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonFalseBIN11_Click(object sender, EventArgs e)
         {
             Common.FalseBIN11 = !Common.FalseBIN11;
             if (Common.FalseBIN11)
             {
-                button2.BackColor = Color.FromArgb(255, 128, 128);
-                button2.Text = "False BIN11 Mode";
+                buttonFalseBIN11.BackColor = Color.FromArgb(255, 128, 128);
+                buttonFalseBIN11.Text = "False BIN11 Mode";
             }
             else
             {
-                button2.BackColor = Color.FromArgb(128, 255, 128);
-                button2.Text = "Normal BIN11 Mode";
+                buttonFalseBIN11.BackColor = Color.FromArgb(128, 255, 128);
+                buttonFalseBIN11.Text = "Normal BIN11 Mode";
             }
         }
     }

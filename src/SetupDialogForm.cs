@@ -22,7 +22,7 @@ namespace ASCOM.QHY8L
         public RadioButton radioButtonNormalSpeed;
         public RadioButton radioButtonHighSpeed;
         public RadioButton radioButtonSlowSpeed;
-        public Label label1;
+        public Label labelVersion;
         private Label labelGain;
         private Label labelOffset;
         private GroupBox groupBoxSpeed;
@@ -51,7 +51,7 @@ namespace ASCOM.QHY8L
             this.radioButtonNormalSpeed = new System.Windows.Forms.RadioButton();
             this.radioButtonHighSpeed = new System.Windows.Forms.RadioButton();
             this.radioButtonSlowSpeed = new System.Windows.Forms.RadioButton();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelVersion = new System.Windows.Forms.Label();
             this.buttonOK = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.trackBarGain)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.trackBarOffset)).BeginInit();
@@ -190,12 +190,12 @@ namespace ASCOM.QHY8L
             this.radioButtonSlowSpeed.TabIndex = 2;
             this.radioButtonSlowSpeed.Text = "Slow Speed";
             // 
-            // label1
+            // labelVersion
             // 
-            this.label1.Location = new System.Drawing.Point(12, 270);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(260, 20);
-            this.label1.Text = "";
+            this.labelVersion.Location = new System.Drawing.Point(12, 270);
+            this.labelVersion.Name = "labelVersion";
+            this.labelVersion.Size = new System.Drawing.Size(260, 20);
+            this.labelVersion.Text = "";
             // 
             // buttonOK
             // 
@@ -223,7 +223,7 @@ namespace ASCOM.QHY8L
             this.Controls.Add(this.checkShowBar);
             this.Controls.Add(this.checkLimitBIN);
             this.Controls.Add(this.groupBoxSpeed);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelVersion);
             this.Controls.Add(this.buttonOK);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;

@@ -164,13 +164,13 @@ public class CameraTests
         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
         // The window that the driver shows beside the client.
         FastSetting FS = (FastSetting)typeof(Camera).GetField("FS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cam);
-        FS.button1.PerformClick();
-        Assert.Equal("High Speed", FS.button1.Text);
+        FS.buttonReadoutSpeed.PerformClick();
+        Assert.Equal("High Speed", FS.buttonReadoutSpeed.Text);
         double temperature = cam.CCDTemperature;
         Assert.Equal("1", Driver.Profile().GetValue(Driver.ID, "ReadoutSpeed", ""));
 
-        FS.button2.PerformClick();
-        Assert.Equal("False BIN11 Mode", FS.button2.Text);
+        FS.buttonFalseBIN11.PerformClick();
+        Assert.Equal("False BIN11 Mode", FS.buttonFalseBIN11.Text);
         cam.NumX = 3328;
         cam.NumY = 2030;
         cam.StartExposure(0.05, true);
